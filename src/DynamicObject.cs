@@ -10,6 +10,8 @@ namespace Tower
 	/// </summary>
 	public class DynamicObject
 	{
+		public const int TYPE_PHYSICS = 0;
+
 		protected DynamicObject next;
 		protected DynamicObject previous;
 		protected float         lifeSpan;

@@ -301,7 +301,7 @@ namespace Tower
 				return;
 			}
 			
-			imagePlayer = new ImagePlayer("FrontMenu/LogoImages",this,0);
+			imagePlayer = new ImagePlayer("Frontmenu/LogoImages",this,0);
 			// Any value above 100 hands Update and Draw to the logo player. ButtonClicked case 5
 			// resets this to 0 to reveal the menu.
 			fadeLevel = 10000; //Black through the awards

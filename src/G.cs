@@ -469,7 +469,7 @@ namespace Tower
                         currentActive = currentActive.Next;
                         continue;
                     }
-                    if (num < HATCH_MAX_OBJECTS)
+                    if (num < NUM_STORED_OBJECTS)
                     {
                         highest[num] = tempPhys;
                         num++;
@@ -482,7 +482,7 @@ namespace Tower
                         int lowerst = 1;
                         float high = highest[1].Position.Y;
 
-                        for (int i = 2; i < HATCH_MAX_OBJECTS; i++)
+                        for (int i = 2; i < NUM_STORED_OBJECTS; i++)
                         {
                             float ii = highest[i].Position.Y;
                             if (ii > high)
@@ -509,7 +509,7 @@ namespace Tower
         // returns number of kit pieces stored
         public byte StoreObjectData(int[] objects, ref float objectspacing, DynamicObject objectList)
         {
-            Physics[] highestObjs = new Physics[HATCH_MAX_OBJECTS];
+            Physics[] highestObjs = new Physics[NUM_STORED_OBJECTS];
             // pick the highest 20 piece up to 40 metres away from the heighest of them
 
             int nums = FindHighest(highestObjs, objectList, 40);

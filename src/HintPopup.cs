@@ -7,6 +7,20 @@ namespace Tower
 {
     public class Hintinfo 
     {
+        /// <summary>
+        /// A hint's type is the button code that finishes it; TYPE_INFO finishes by itself once
+        /// its voice ducking ends.
+        /// </summary>
+        public const int TYPE_PRESS_A = Button.ButtonType_A;
+        public const int TYPE_LMOVE = Button.ButtonType_LeftStick;
+        public const int TYPE_RMOVE = Button.ButtonType_RightStick;
+        public const int TYPE_PRESS_B = Button.ButtonType_B;
+        public const int TYPE_PRESS_START = Button.ButtonType_Start;
+        public const int TYPE_PRESS_Y = Button.ButtonType_Y;
+        public const int TYPE_PRESS_X = Button.ButtonType_X;
+        public const int TYPE_INFO = Button.ButtonType_Voice;
+        public const int TYPE_PRESS_TRIG = Button.ButtonType_Triggers;
+
         public string Text;
 
         /// <summary>

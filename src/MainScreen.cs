@@ -226,7 +226,7 @@ namespace Tower
                 World.Clear();
             }
 
-            hudImage = G.TheGame.Content.Load<Texture2D>("Hud/MainHud");
+            hudImage = G.TheGame.Content.Load<Texture2D>("HUD/MainHud");
 
             LoadExplosions();
         }
@@ -1226,7 +1226,7 @@ namespace Tower
             if (fadeIn < 1f)
             {
                 byte Alpha = (byte)(255f * (1f - fadeIn));
-                batch.Draw(Images.BlankBlack, wholeScreen, new Color(255, 255, 255, Alpha));
+                batch.Draw(Images.BlankBlack, wholeScreen, new Color(255, 255, 255, (int)Alpha));
                 fadeIn += 0.03f;
             }
 

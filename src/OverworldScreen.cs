@@ -1001,7 +1001,7 @@ namespace Tower
                 if (fadeOut < 0.1f)
                     col = 255;
                 if(!bToFront)
-                    batch.Draw(Images.BlankBlack, r, new Color(255, 255, 255, col));
+                    batch.Draw(Images.BlankBlack, r, new Color(255, 255, 255, (int)col));
                 else
                     batch.Draw(Images.BlankWhite, r, new Color(Defines.BAC_FADE_COL_R,Defines.BAC_FADE_COL_G,
                         Defines.BAC_FADE_COL_B, col));

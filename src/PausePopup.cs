@@ -152,7 +152,7 @@ namespace Tower
                 return base.PassButtonPress(button, gameTime);
             }
 
-            if (button == Button.Start || button == Button.Back)
+            if (button == Button.ButtonType_Start || button == Button.ButtonType_B)
             {
                 // Start or Back first closes the controls overlay; with it closed they close the
                 // menu.
@@ -166,14 +166,14 @@ namespace Tower
                 }
             }
 
-            if (button == Button.A && bShowingControls)
+            if (button == Button.ButtonType_A && bShowingControls)
             {
                 bShowingControls = false;
                 return false;
             }
 
             // The index checks go in order, so a clash would favour the earlier action.
-            if (numSelections > 0 && !bShowingControls && button == Button.A)
+            if (numSelections > 0 && !bShowingControls && button == Button.ButtonType_A)
             {
                 if (currentSelected == retryIdx)
                 {

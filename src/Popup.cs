@@ -97,7 +97,7 @@ namespace Tower
             {
                 butNext = but.Next;
 
-                if (but.Type == Button.Image)
+                if (but.Type == Button.ButtonType_Image)
                     continue;
 
                 RemoveButton(but);
@@ -183,10 +183,10 @@ namespace Tower
             float diff = (float)Math.Sqrt(X * X + Y * Y);
             if (diff > 0.4f)
             {
-                int button = Button.Left;
+                int button = Button.ButtonType_LeftStick;
                 if (bRight)
                 {
-                    button = Button.Right;
+                    button = Button.ButtonType_RightStick;
                 }
                 for (Button but = buttonList; but != null; but = but.Next)
                 {

@@ -93,7 +93,7 @@ namespace Tower
 		    }
             if (!showCom)
             {
-                imagePlayer = new ImagePlayer("FrontMenu/LogoImages", this, 0);
+                imagePlayer = new ImagePlayer("Frontmenu/LogoImages", this, 0);
             }
             fadeLevel = 10000f;
 		}

@@ -190,7 +190,7 @@ namespace Tower
                             {
                                 float x = rectangle.X + 13 + regularFont.MeasureString(lines[line]).Length();
                                 Button but = new Button(this);
-                                but.Type = Button.Image;
+                                but.Type = Button.ButtonType_Image;
                                 AddButton(but);
                                 but.Position = new Vector2(x, height);
                                 lines[line] += "    ";
