@@ -101,6 +101,8 @@ namespace Tower
 
             effect.LightingEnabled = true;
             effect.DirectionalLight0.Enabled = true;
+            // MonoGame's light starts black where XNA's was white.
+            effect.DirectionalLight0.DiffuseColor = Vector3.One;
             effect.VertexColorEnabled = false;
 
             effect.SpecularColor = new Vector3(0, 1, 0);
