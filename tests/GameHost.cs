@@ -5,6 +5,8 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Tower;
 using Xunit;
@@ -28,8 +30,9 @@ namespace Tower.Tests
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveRoot);
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
-            typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { keys });
+            // The game's thread must not touch this class's statics while they are being set.
             BlockingCollection<Action> queue = work;
+            List<Keys> down = keys;
             Thread thread = new Thread(() =>
             {
                 foreach (Action action in queue.GetConsumingEnumerable())
@@ -42,7 +45,83 @@ namespace Tower.Tests
             Do(g =>
             {
                 G.TheGame = new G();
+                // The keyboard's state is this list from now on (the platform sets its own first).
+                typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { down });
                 G.TheGame.RunOneFrame();
+            });
+        }
+
+        /// <summary>
+        /// The front end with storage selected and the saves, progress and sign-in of a first
+        /// start: trial, not on Live, no region claimed, the first voice prompts heard, the music
+        /// not ducked and the hints done unless asked for.
+        /// </summary>
+        public static void FrontEnd(int hintsCompleted = 12)
+        {
+            Do(g =>
+            {
+                if (Directory.Exists(ContainerPath("")))
+                {
+                    Directory.Delete(ContainerPath(""), true);
+                }
+                g.StopHighscores(false);
+                Guide.SimulateTrialMode = true;
+                SignedInGamer gamer = Gamer.SignedInGamers[PlayerIndex.One];
+                gamer.IsSignedInToLive = false;
+                gamer.Privileges.AllowOnlineSessions = false;
+                G.Persist.SinglePlayerLevelsCompleted = 0;
+                G.Persist.HintsCompleted = hintsCompleted;
+                G.Persist.VoicePlayed = 0;
+                G.Persist.OnlineVoicePlayed = 0;
+                G.SoundManager.ReduceVolFor(0.01f);
+                G.ControllerIdx = PlayerIndex.One;
+                g.bRunLogo = false;
+                g.GotoFrontEnd(FrontEndScreen.BACK_FADE_TITLE);
+                g.SelectDevice();
+                g.RunOneFrame();
+            });
+        }
+
+        /// <summary>
+        /// The campaign map with the camera on one of its eight regions.
+        /// </summary>
+        public static CampaignScreen Campaign(int region)
+        {
+            return Get(g =>
+            {
+                g.StartSinglePlayer();
+                CampaignScreen campaign = (CampaignScreen)G.OverworldScreen;
+                G.Camera.CameraLookAt = campaign.Tiles[campaign.campaignTiles[region]].CentrePos();
+                g.RunOneFrame();
+                return campaign;
+            });
+        }
+
+        /// <summary>
+        /// A level of the campaign, opened with A from the map.
+        /// </summary>
+        public static void Level(int region, int hintsCompleted = 12)
+        {
+            FrontEnd(hintsCompleted);
+            Campaign(region);
+            Press(Keys.A);
+            Frames(40);
+            Assert.Same(G.MainScreen, Get(g => G.CurrentScreen));
+        }
+
+        public static List<Physics> Pieces()
+        {
+            return Get(g =>
+            {
+                List<Physics> pieces = new List<Physics>();
+                for (DynamicObject obj = G.MainScreen.DynamicObjectListHead; obj != null; obj = obj.Next)
+                {
+                    if (obj is Physics)
+                    {
+                        pieces.Add((Physics)obj);
+                    }
+                }
+                return pieces;
             });
         }
 
