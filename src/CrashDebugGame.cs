@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -18,6 +20,16 @@ namespace Tower
         public CrashDebugGame(Exception exception)
         {
             this.exception = exception;
+            // MonoGame (DesktopGL) keeps the ended game's GL context to delete later and its
+            // glViewport, glScissor and glMakeCurrent entry points, all from the GL library that SDL
+            // unloaded with the game's window: forgotten here, this second game loads its own.
+            BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
+            ((List<IntPtr>)typeof(GraphicsDevice).GetField("_disposeContexts", statics).GetValue(null)).Clear();
+            Type gl = typeof(Game).Assembly.GetType("MonoGame.OpenGL.GL");
+            foreach (string entryPoint in new string[] { "Viewport", "Scissor", "MakeCurrent" })
+            {
+                gl.GetField(entryPoint, statics).SetValue(null, null);
+            }
             GraphicsDeviceManager graphics = new GraphicsDeviceManager(this);
             graphics.PreferredBackBufferWidth = 1280;
             graphics.PreferredBackBufferHeight = 720;

@@ -45,6 +45,8 @@ namespace Tower.Tests
             Do(g =>
             {
                 G.TheGame = new G();
+                // One RunOneFrame is one update of 1/60 s of game time, however slow the machine.
+                G.TheGame.MaxElapsedTime = G.TheGame.TargetElapsedTime;
                 // The keyboard's state is this list from now on (the platform sets its own first).
                 typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { down });
                 G.TheGame.RunOneFrame();
