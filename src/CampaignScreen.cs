@@ -332,7 +332,7 @@ namespace Tower
             }
 
 
-            StorageContainer container = G.OpenContainer(G.StorageDevice, Defines.CONTAINER_NAME);
+            using StorageContainer container = G.OpenContainer(G.StorageDevice, Defines.CONTAINER_NAME);
 
 
             string filename = "SingleScores.txt";

@@ -387,7 +387,7 @@ namespace Tower
 			
 			if (fadeOutLevel < 1.0f)
 			{
-				fadeAmount = (byte)((1.0f - fadeOutLevel) / 1.0f * 255);
+				fadeAmount = (byte)((1.0f - MathHelper.Max(fadeOutLevel, 0f)) / 1.0f * 255);
 			}
 			
 			

@@ -563,6 +563,8 @@ namespace Tower
 
             if (left > range) range = left;
             if (right > range) range = right;
+            // A single piece has no extent; any scale keeps it at 128, 0.
+            if (range <= 0f) range = 1f;
 
             objectspacing = 255f / range;
 
@@ -732,7 +734,7 @@ namespace Tower
             }
 
             // Open a storage container.
-            StorageContainer container = OpenContainer(StorageDevice, CONTAINER_NAME);
+            using StorageContainer container = OpenContainer(StorageDevice, CONTAINER_NAME);
 
             // Get the path of the save game.
             string filename = HIGHSCORES_FILE;
@@ -780,7 +782,7 @@ namespace Tower
 
             float xd = (float)score * 0.01f;
             int ge = (int)xd;
-            int he = score - 100 * ge;
+            string he = (score - 100 * ge).ToString("00");
 
             if (ge < 0) ge = 0;
 
@@ -822,7 +824,7 @@ namespace Tower
                 if (PlayerIndexExtensions.CanSaveOrLoadGame())
                 {
                     // Open a storage container.
-                    StorageContainer container = OpenContainer(StorageDevice, CONTAINER_NAME);
+                    using StorageContainer container = OpenContainer(StorageDevice, CONTAINER_NAME);
 
                     // Get the path of the save game.
                     string filename = HIGHSCORES_FILE;

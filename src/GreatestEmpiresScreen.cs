@@ -108,7 +108,7 @@ namespace Tower
                 if (moveY < -0.5f || (XInputHelper.GamePads[G.ControllerIdx].DownPressed))
                 {
                     // There is no upper bound here. SetupPage steps currentPage back while the
-                    // page would start past the end of the list.
+                    // page would start at or past the end of the list.
                     currentPage++;
                     SetupPage();
                     swapTimer = 0.25f;
@@ -151,7 +151,7 @@ namespace Tower
             // this is 12 - 10 = 2 rows.
             int DiffToEnd = G.GreatestEmpires.Count - (PAGE_SIZE*currentPage);
 
-            while (DiffToEnd < 0)
+            while (DiffToEnd <= 0 && currentPage > 0)
             {
                 currentPage--; 
                 if (currentPage < 0)
@@ -529,7 +529,7 @@ namespace Tower
             if (fadeOutLevel < 10.0f)
             {
                 // A running fade-out overrides the fade-in value.
-                wallAlpha = (byte)(((float)fadeOutLevel / (float)1.0f) * 255);
+                wallAlpha = (byte)(((float)MathHelper.Max(fadeOutLevel, 0f) / (float)1.0f) * 255);
 
 
             }

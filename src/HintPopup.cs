@@ -222,6 +222,12 @@ namespace Tower
                     spriteBatch.Draw(Images.LeftStick, image, new Color(255, 255, 255, 255));
                 }
 
+                if (type == (int)2)
+                {
+                    Rectangle image = new Rectangle(980, 550, 80, 80);
+                    spriteBatch.Draw(Images.RightStick, image, new Color(255, 255, 255, 255));
+                }
+
                 if (type == (int)4)
                 {
                     Rectangle image = new Rectangle(980, 550, 80, 80);

@@ -338,20 +338,21 @@ namespace Tower
         /// </summary>
         public void SaveObjects()
         {
-            numSavedObjects = 0;
+            int num = 0;
             DynamicObject obj = dynamicObjectListHead;
             while (obj != null)
             {
                 if (obj.Type == 0)
                 {
-                    numSavedObjects++;
+                    num++;
                 }
                 obj = obj.Next;
             }
-            if (numSavedObjects == 0)
+            if (num == 0)
             {
                 return;
             }
+            numSavedObjects = num;
             savedObjects = new SavedObjectInfo[numSavedObjects];
             int i = 0;
             obj = dynamicObjectListHead;

@@ -254,7 +254,7 @@ namespace Tower
                 return;
 
             // Open a storage container.
-            StorageContainer container = OpenContainer(G.StorageDevice, Defines.CONTAINER_NAME);
+            using StorageContainer container = OpenContainer(G.StorageDevice, Defines.CONTAINER_NAME);
             // Add the container path to our file name.
             string filename = worldSaveName;
             using (System.IO.Stream stream = container.CreateFile(filename))

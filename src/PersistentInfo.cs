@@ -41,7 +41,7 @@ namespace Tower
                 return;
             }
 
-            StorageContainer container = G.OpenContainer(G.StorageDevice, Defines.CONTAINER_NAME);
+            using StorageContainer container = G.OpenContainer(G.StorageDevice, Defines.CONTAINER_NAME);
 
             // When the file is missing, the constructor defaults stay in place.
             if (container.FileExists(Defines.PERSIST_NAME))
@@ -70,7 +70,7 @@ namespace Tower
                 return;
             }
 
-            StorageContainer container = G.OpenContainer(G.StorageDevice, Defines.CONTAINER_NAME);
+            using StorageContainer container = G.OpenContainer(G.StorageDevice, Defines.CONTAINER_NAME);
 
             using (Stream stream = container.CreateFile(Defines.PERSIST_NAME))
             {

@@ -94,8 +94,8 @@ namespace Tower
             if (!showCom)
             {
                 imagePlayer = new ImagePlayer("Frontmenu/LogoImages", this, 0);
+                fadeLevel = 10000f;
             }
-            fadeLevel = 10000f;
 		}
 		
 		public override void Init()
@@ -162,7 +162,7 @@ namespace Tower
 			// The fade-out overrides the fade-in. fadeOutLevel 0.25 gives alpha 63.
 			if (fadeOutLevel < 10f)
 			{
-				alpha = (byte)(((fadeOutLevel / 1f))  * 255);
+				alpha = (byte)(((MathHelper.Max(fadeOutLevel, 0f) / 1f))  * 255);
 			}
 			
 			Color useColor = new Color(br, bg, bb, alpha);

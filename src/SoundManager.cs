@@ -211,6 +211,9 @@ namespace Tower
                         changeVolume = vol; 
                     }
 					totalFadeTime = -1;					
+					// A switch still fading out is called off and the song is heard again.
+					requestedBackIdx = idx;
+					playingBackground.Volume = playingVolume;
 					return;
 				}
 				// otherwise..
@@ -296,6 +299,7 @@ namespace Tower
             if (playingVoice != null)
             {
                 playingVoice.Stop();
+                playingVoice.Dispose();
             }
             float volDef = 1;
             playingVoice = voices[voiceQueue[0]].CreateInstance();
@@ -336,6 +340,7 @@ namespace Tower
 				if (currFadetime < 0)
 				{
                 playingBackground.Stop();
+                playingBackground.Dispose();
 					// Every switched-to song loops, whatever loop flag was passed to
 					// PlayBackground.
 					playingBackground = background[requestedBackIdx-1].CreateInstance();
@@ -346,7 +351,8 @@ namespace Tower
 					playingBackground.Play();
 					
 					playingBackIdx = requestedBackIdx;
-                    playingVolume = requestedVolume;
+                    // A volume change asked for during the fade-out is where the new song goes.
+                    playingVolume = changeVolume >= 0 ? changeVolume : requestedVolume;
 					totalFadeTime = -1;
                     changeVolume = -1;
                     if (requestedBackIdx == 1)// title screen
@@ -398,7 +404,6 @@ namespace Tower
 						}
 						
 						playingBackground.Volume = vol2;						
-						changeVolume = -1;
 						totalFadeTime = -1;
 						return;
 					}
@@ -467,6 +472,7 @@ namespace Tower
             if (playingBackground != null)
             {
                 playingBackground.Stop();
+                playingBackground.Dispose();
                 playingBackground = null;
             }
         }

@@ -93,7 +93,7 @@ namespace Tower
             {
                 // Measured with the candidate word, so a line breaks before it would pass the
                 // limit less gapAtEnd.
-                if (regularFont.MeasureString(lines[line] + s).Length() > maxLength - gapAtEnd)
+                if (regularFont.MeasureString(lines[line] + s).X > maxLength - gapAtEnd)
                 {
                     line++;
                     if(line >= numLines)
@@ -160,7 +160,7 @@ namespace Tower
                         foreach (string s in sections)
                         {
                             Vector2 dim = regularFont.MeasureString(lines[line] + s);
-                            if (dim.Length() > maxLength - gapAtEnd)
+                            if (dim.X > maxLength - gapAtEnd)
                             {
                                 if ((lineFlags[line] & TextLineFlag_Title) != 0)
                                 {
@@ -188,7 +188,7 @@ namespace Tower
                             // position, with four spaces left in the text to make room.
                             if (s == "(A)" || s == "(B)" || s == "(X)" || s == "(Y)" || s == "(START)")
                             {
-                                float x = rectangle.X + 13 + regularFont.MeasureString(lines[line]).Length();
+                                float x = rectangle.X + 13 + regularFont.MeasureString(lines[line]).X;
                                 Button but = new Button(this);
                                 but.Type = Button.ButtonType_Image;
                                 AddButton(but);
@@ -207,7 +207,7 @@ namespace Tower
                         // the line is kept.
                         foreach (string s in sections)
                         {
-                            if (regularFont.MeasureString(lines[line] + s).Length() < maxLength - gapAtEnd)
+                            if (regularFont.MeasureString(lines[line] + s).X < maxLength - gapAtEnd)
                             {
                                 lines[line] += s + ' ';
                             }

@@ -86,6 +86,14 @@ namespace Tower.Tests
             GameHost.Press(Keys.A);
             Assert.Empty(GameHost.Pieces());
 
+            // Measuring an empty field keeps the saved tower.
+            GameHost.Press(Keys.Y);
+            GameHost.Frames(5);
+            GameHost.Press(Keys.Enter);
+            GameHost.Press(Keys.K);
+            GameHost.Press(Keys.A);
+            Assert.Single(GameHost.Pieces());
+
             GameHost.Press(Keys.Enter);
             GameHost.Press(Keys.A);
             Assert.IsType<CampaignScreen>(GameHost.Get(g => G.CurrentScreen));

@@ -50,6 +50,7 @@ namespace Tower.Tests
             TopScoreListContainer read = new TopScoreListContainer(new BinaryReader(stream));
             Assert.Equal("P300", read.GetTopEntry(0).Gamertag);
             Assert.Equal(300, read.GetTopEntry(0).Height);
+            Assert.Equal("    12.05 seconds ", G.ScoreToString(1205));
         }
     }
 }

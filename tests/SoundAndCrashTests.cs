@@ -40,6 +40,15 @@ namespace Tower.Tests
             });
             GameHost.Frames(160);
             Assert.Equal(next, GameHost.Get(g => G.SoundManager.PlayingBackIdx));
+
+            // Ducked as the switch starts, the music comes back when the low time ends in the fade.
+            GameHost.Do(g =>
+            {
+                G.SoundManager.ReduceVolFor(1f);
+                G.SoundManager.PlayNextBackground(Defines.MUSIC_VOL);
+            });
+            GameHost.Frames(160);
+            Assert.Equal(Defines.MUSIC_VOL, GameHost.Get(g => G.SoundManager.PlayingBackground.Volume), 2);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Tower;
 using Xunit;
@@ -25,6 +26,15 @@ namespace Tower.Tests
             Assert.IsType<FrontEndScreen>(GameHost.Get(g => G.CurrentScreen));
             Assert.NotNull(GameHost.Get(g => G.StorageDevice));
             Assert.Equal(8f, GameHost.Get(g => g.GetCurrentTargetHeight(51)));
+
+            // Without its logo the start screen goes straight to the prompt.
+            GameHost.Do(g =>
+            {
+                PressStartScreen start = new PressStartScreen(g);
+                start.Init();
+                start.RunLogo(true);
+                start.Update(new GameTime(), g);
+            });
         }
 
         [Fact]
