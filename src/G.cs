@@ -746,8 +746,6 @@ namespace Tower
                 scores.save(writer);
                 writer.Close();
             }
-            // Dispose the container.
-            container.Dispose();
 
 
         }
@@ -843,8 +841,6 @@ namespace Tower
 
                         }
                     }
-                    // Dispose the container.
-                    container.Dispose();
                 }
                 if (setDefault)
                 {

@@ -263,9 +263,6 @@ namespace Tower
                 SaveWorldData(sw);
                 sw.Close();
             }
-
-            // Dispose the container, to commit changes.
-            container.Dispose();
         }
 
         public void LoadWorldDataFromSave()

@@ -59,7 +59,6 @@ namespace Tower
                     input.Close();
                 }
             }
-            container.Dispose();
         }
 
         public void Save()
@@ -84,7 +83,6 @@ namespace Tower
 
                 output.Close();
             }
-            container.Dispose();
         }
     }
 }
