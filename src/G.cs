@@ -323,11 +323,10 @@ namespace Tower
         /// </summary>
         public static string MakeTargetString(float tg)
         {
-            int int_data = (int)tg;
-            int digit = (int)(tg * 10) - (int_data * 10);
-            int hundereth = (int)(tg * 100) - (int_data * 100) - (digit * 10);
-            string temp = int_data + "." + digit + hundereth;
-            return temp;
+            int whole = (int)tg;
+            int digit = (int)(tg * 10) - (whole * 10);
+            int hundredth = (int)(tg * 100) - (whole * 100) - (digit * 10);
+            return whole + "." + digit + hundredth;
         }
 
         public int GetCurrentIntScore(int tileId)
@@ -447,9 +446,8 @@ namespace Tower
                 return num;
             }
 
-            // These two values are the right and left X bounds around the top piece, not heights.
-            float heights = highest[0].Position.X + maxDist;
-            float lowest = highest[0].Position.X - maxDist;
+            float rightX = highest[0].Position.X + maxDist;
+            float leftX = highest[0].Position.X - maxDist;
 
             currentActive = objectList;
             while (currentActive != null)
@@ -464,7 +462,7 @@ namespace Tower
                         currentActive = currentActive.Next;
                         continue;
                     }
-                    if ((tempPhys.Position.X > heights) || (tempPhys.Position.X < lowest))
+                    if ((tempPhys.Position.X > rightX) || (tempPhys.Position.X < leftX))
                     {
                         currentActive = currentActive.Next;
                         continue;
@@ -479,22 +477,22 @@ namespace Tower
                         // Once the array is full, the slot among 1 and up with the largest Y (the
                         // lowest piece) is replaced when the new piece sits higher. Slot 0 is
                         // never replaced.
-                        int lowerst = 1;
-                        float high = highest[1].Position.Y;
+                        int lowestSlot = 1;
+                        float lowestY = highest[1].Position.Y;
 
                         for (int i = 2; i < NUM_STORED_OBJECTS; i++)
                         {
-                            float ii = highest[i].Position.Y;
-                            if (ii > high)
+                            float y = highest[i].Position.Y;
+                            if (y > lowestY)
                             {
-                                high = ii;
-                                lowerst = i;
+                                lowestY = y;
+                                lowestSlot = i;
                             }
                             
                         }
-                        if (tempPhys.Position.Y < high)
+                        if (tempPhys.Position.Y < lowestY)
                         {
-                            highest[lowerst] = tempPhys;
+                            highest[lowestSlot] = tempPhys;
                         }
 
                     }
@@ -512,57 +510,57 @@ namespace Tower
             Physics[] highestObjs = new Physics[NUM_STORED_OBJECTS];
             // pick the highest 20 piece up to 40 metres away from the heighest of them
 
-            int nums = FindHighest(highestObjs, objectList, 40);
+            int numHighest = FindHighest(highestObjs, objectList, 40);
 
-            if (nums < 1)
+            if (numHighest < 1)
             {
                 return 0;
             }
 
-            // All positions are taken relative to the top piece's centre X (objleftx), and the
-            // vertical values are taken from the lowest piece's Y (objhighers).
-            Vector2 firso = highestObjs[0].GetCentrePosition();
+            // All positions are taken relative to the top piece's centre X (topX), and the
+            // vertical values are taken from the lowest piece's Y (maxY).
+            Vector2 topCentre = highestObjs[0].GetCentrePosition();
 
-            float objlower = firso.Y;
-            float objhighers = objlower;
-            float objhigherx = firso.X;
-            float objlowex = firso.X;
+            float minY = topCentre.Y;
+            float maxY = minY;
+            float maxX = topCentre.X;
+            float minX = topCentre.X;
 
-            float objleftx = firso.X;
+            float topX = topCentre.X;
 
-            for (int i = 1; i < nums; i++)
+            for (int i = 1; i < numHighest; i++)
             {
                 Vector2 pos = highestObjs[i].GetCentrePosition();
-                float ype = pos.Y;
-                if (ype < objlower)
+                float y = pos.Y;
+                if (y < minY)
                 {
-                    objlower = ype;
+                    minY = y;
                 }
-                if (ype > objhighers)
+                if (y > maxY)
                 {
-                    objhighers = ype;
+                    maxY = y;
                 }
-                float xpe = pos.X;
-                if (xpe > objhigherx)
+                float x = pos.X;
+                if (x > maxX)
                 {
-                    objhigherx = xpe;
+                    maxX = x;
                 }
-                if (xpe < objlowex)
+                if (x < minX)
                 {
-                    objlowex = xpe;
+                    minX = x;
                 }
             }
             // The scale must fit the full height and twice the larger side width, because X is
             // centred on 128. For example, if the largest of these is 10, the spacing is 25.5, so
             // 10 maps to 255.
-            float xrange = objhighers - objlower;
-            float left = 2f * (objhigherx - objleftx);
-            float right = 2f * (objleftx - objlowex);
+            float yRange = maxY - minY;
+            float rightWidth = 2f * (maxX - topX);
+            float leftWidth = 2f * (topX - minX);
 
-            float range = xrange;
+            float range = yRange;
 
-            if (left > range) range = left;
-            if (right > range) range = right;
+            if (rightWidth > range) range = rightWidth;
+            if (leftWidth > range) range = leftWidth;
             // A single piece has no extent; any scale keeps it at 128, 0.
             if (range <= 0f) range = 1f;
 
@@ -570,39 +568,39 @@ namespace Tower
 
             int numObjects = 0;
 
-            for (int i = 0; i < nums; i++)
+            for (int i = 0; i < numHighest; i++)
             {
                 byte type = (byte)MainScreen.PhysicsTypeIdxs[highestObjs[i].PlaceIdx];
                 Vector2 pos = highestObjs[i].GetCentrePosition();
 
                 // X is centred so that the top piece lands at 128. Pieces whose result falls
-                // outside 0 to 256 are left out, so the count can be lower than nums.
-                float itx = ((pos.X - objleftx) * objectspacing) + 128f;
+                // outside 0 to 256 are left out, so the count can be lower than numHighest.
+                float scaledX = ((pos.X - topX) * objectspacing) + 128f;
 
-                if ((itx >= 0) && (itx <= 256))
+                if ((scaledX >= 0) && (scaledX <= 256))
                 {
-                    byte xdis = (byte)itx;
+                    byte xByte = (byte)scaledX;
                     // The lowest piece gets 0, and pieces higher up get larger values.
-                    byte ydis = (byte)((objhighers - pos.Y) * objectspacing);
+                    byte yByte = (byte)((maxY - pos.Y) * objectspacing);
 
-                    float temps = highestObjs[i].PhysicsBody.Rotation;
-                    while (temps < -MathHelper.Pi) temps += MathHelper.Pi * 2f;
-                    while (temps > MathHelper.Pi) temps -= MathHelper.Pi * 2f;
+                    float angle = highestObjs[i].PhysicsBody.Rotation;
+                    while (angle < -MathHelper.Pi) angle += MathHelper.Pi * 2f;
+                    while (angle > MathHelper.Pi) angle -= MathHelper.Pi * 2f;
                     // The angle is first wrapped to -Pi..Pi, then shifted to 0..2Pi. It is then
                     // scaled by 255 / (2*Pi), which is about 40.5845, so a full turn spans 0 to
                     // 255 in one byte.
-                    temps += MathHelper.Pi;
-                    temps *= 40.58451f;
-                    byte ro = (byte)temps;
+                    angle += MathHelper.Pi;
+                    angle *= 40.58451f;
+                    byte angleByte = (byte)angle;
 
                     // The layout is type in bits 24-31, rotation in bits 16-23, X in bits 8-15 and
                     // Y in bits 0-7.
-                    int val = type << 24;
-                    val += (ro << 16);
-                    val += (xdis << 8);
-                    val += ydis;
+                    int packed = type << 24;
+                    packed += (angleByte << 16);
+                    packed += (xByte << 8);
+                    packed += yByte;
 
-                    objects[numObjects] = val;
+                    objects[numObjects] = packed;
                     numObjects++;
                 }
 
@@ -655,8 +653,7 @@ namespace Tower
                 TopScoreEntry t = scores.GetTopEntry(tileIdscore);
                 if (t != null)
                 {
-                    float value = (float)t.Height * 0.01f;
-                    return value ;
+                    return t.Height * 0.01f;
                 }
             }
             return 0;
@@ -776,31 +773,30 @@ namespace Tower
         /// </summary>
         public static String ScoreToString(int score)
         {
-            string ne = "";
+            string text = "";
 
-            float xd = (float)score * 0.01f;
-            int ge = (int)xd;
-            string he = (score - 100 * ge).ToString("00");
+            int whole = (int)(score * 0.01f);
+            string hundredths = (score - 100 * whole).ToString("00");
 
-            if (ge < 0) ge = 0;
+            if (whole < 0) whole = 0;
 
-            if (ge > 999)
+            if (whole > 999)
             {
-                ne += ge + "." + he + " seconds ";
+                text += whole + "." + hundredths + " seconds ";
             }
-            else if (ge > 99)
+            else if (whole > 99)
             {
-                ne += "  " + ge + "." + he + " seconds ";
+                text += "  " + whole + "." + hundredths + " seconds ";
             }
-            else if (ge > 9)
+            else if (whole > 9)
             {
-                ne += "    " + ge + "." + he + " seconds ";
+                text += "    " + whole + "." + hundredths + " seconds ";
             }
             else
             {
-                ne += "     " + ge + "." + he + " seconds ";
+                text += "     " + whole + "." + hundredths + " seconds ";
             }
-            return ne;
+            return text;
         }
 
         public static List<GreatEmpireInfo> GreatestEmpires = new List<GreatEmpireInfo>();
