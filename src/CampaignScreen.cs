@@ -195,9 +195,9 @@ namespace Tower
                         case 2: destCol = Color.Gray; break;
                     }
 
-                    if (status == 1)
+                    if (status == OverworldTile.STATUS_OURS)
                     {
-                        // Tiles with status 1 are drawn magenta, over the terrain colour.
+                        // Our tiles are drawn magenta, over the terrain colour.
                         destCol = new Color(255,0,255,255);
                     }
 
@@ -255,7 +255,7 @@ namespace Tower
             for (int y = 0; y < numTiles; y++)
             {
                 int status = tiles[y].CurrentStatus();
-                if (status == 1)
+                if (status == OverworldTile.STATUS_OURS)
                 {
                     numCompleted++;
                 }
@@ -342,7 +342,7 @@ namespace Tower
                 StreamWriter output = new StreamWriter(stream);
 
                 // Assumes at least 60 tiles, which the 10x6 grid gives.
-                for (int i = 0; i < 60; i++)
+                for (int i = 0; i < Defines.SINGLE_TILES; i++)
                 {
                     TopScoreEntry entry = G.Scores.GetTopEntry(i);
 
@@ -496,7 +496,7 @@ namespace Tower
             {
                 if (Guide.IsTrialMode && G.Persist.SinglePlayerLevelsCompleted > 4)
                 {
-                    G.SoundManager.RequestVoice(27);
+                    G.SoundManager.RequestVoice(SoundManager.VOICE_TRIALEND);
                     G.SoundManager.ReduceVolFor(13);
                 }
                 else

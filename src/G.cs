@@ -293,7 +293,7 @@ namespace Tower
         /// </summary>
         public static void NewScore(int listId, TopScoreEntry entry)
         {
-            if (listId < 60)
+            if (listId < SINGLE_TILES)
             {
                 return;
             }
@@ -313,7 +313,7 @@ namespace Tower
                 case 3: verb = " controls "; break;
                 default: verb = " went to "; break;
             }
-            string message = entry.Gamertag + verb + onlineScreen.Tiles[listId - 60].Info.Name;
+            string message = entry.Gamertag + verb + onlineScreen.Tiles[listId - SINGLE_TILES].Info.Name;
             PushMessage(message);
         }
 
@@ -628,7 +628,7 @@ namespace Tower
 
             using (StreamReader sr = new StreamReader(scoreFile))
             {
-                for (int listId = 0; listId < 60; listId++)
+                for (int listId = 0; listId < SINGLE_TILES; listId++)
                 {
                     sr.ReadLine();
                     int ne = ReadInt(sr);
@@ -1023,7 +1023,7 @@ namespace Tower
             {
                 bShare = true;
             }
-            if (list < 60)
+            if (list < SINGLE_TILES)
             {
                 bShare = false;
             }
@@ -1080,7 +1080,7 @@ namespace Tower
 
             for (int i = 0; i < ONLINE_TILES; i++)
             {
-                TopScoreEntry ts = Scores.GetTopEntry(i + 60);
+                TopScoreEntry ts = Scores.GetTopEntry(i + SINGLE_TILES);
                 if (ts == null)
                 {
                     continue;

@@ -39,7 +39,7 @@ namespace Tower
         public OnlineWorldScreen(Game game) : base(game)
         {
             // Score indices start after the 60 campaign tiles.
-            highscoreOffset = 60;
+            highscoreOffset = Defines.SINGLE_TILES;
             messageTimer = -1;
             message = "";
             otherPlayers = true;
@@ -85,7 +85,7 @@ namespace Tower
             for (int i = 0; i < numTiles; i++)
             {
                 int status = tiles[i].CurrentStatus();
-                if (status == 1)
+                if (status == OverworldTile.STATUS_OURS)
                 {
                     start = tiles[i].CentrePos();
                 }
@@ -150,7 +150,7 @@ namespace Tower
                     int type = GetTileType(x, y);
 
                     int status = tiles[tileId].CurrentStatus();
-                    if (status == 2)
+                    if (status == OverworldTile.STATUS_OTHERS)
                     {
                         otherPlayers = true;
                     }
@@ -163,11 +163,11 @@ namespace Tower
                         case 2: destCol = new Color(160, 160, 160, 255); break;
                     }
 
-                    if (status == 1)
+                    if (status == OverworldTile.STATUS_OURS)
                     {
                         destCol = new Color(255, 0, 255);
                     }
-                    else if (status == 2)
+                    else if (status == OverworldTile.STATUS_OTHERS)
                     {
                         // Divides before multiplying so the byte channels never overflow. This
                         // darkens to about two thirds; example: 180 becomes 60, then 120.
@@ -228,32 +228,32 @@ namespace Tower
             // trial mode the buy prompt comes first.
             if ((Guide.IsTrialMode == false) && bNoAcct == true && bSpeechNoAcctPlayed == false)
             {
-                G.SoundManager.RequestVoice(28); //online with no user account?
+                G.SoundManager.RequestVoice(SoundManager.VOICE_ONLINENOACCOUNT); //online with no user account?
                 G.SoundManager.ReduceVolFor(13);  //reduce music volume during playback
                 bSpeechNoAcctPlayed = true;
             }
             else if (G.Persist.OnlineVoicePlayed < 0)
             {
-                G.SoundManager.RequestVoice(23);// welcome to the online zone, where hostile perfection awaits
+                G.SoundManager.RequestVoice(SoundManager.VOICE_ONLINE);// welcome to the online zone, where hostile perfection awaits
                 G.SoundManager.ReduceVolFor(21);
                 G.Persist.OnlineVoicePlayed = 0;
                 G.Persist.Save();
             }
             else if (Guide.IsTrialMode && bSpeechBuyPlayed == false)
             {
-                G.SoundManager.RequestVoice(24);
+                G.SoundManager.RequestVoice(SoundManager.VOICE_ONLINENOBUY);
                 G.SoundManager.ReduceVolFor(13);
                 bSpeechBuyPlayed = true;						//buy the full game to play on XBox Live.		
             }
             else if (bNoAcct == true && bSpeechNoAcctPlayed == false)
             {
-                G.SoundManager.RequestVoice(28); //online with no user account?
+                G.SoundManager.RequestVoice(SoundManager.VOICE_ONLINENOACCOUNT); //online with no user account?
                 G.SoundManager.ReduceVolFor(13);  //reduce music volume during playback
                 bSpeechNoAcctPlayed = true;
             }
             else if (bNoAcct == false && otherPlayers == false && bSpeechNoOnePlayed == false)
             {
-                G.SoundManager.RequestVoice(25);  //there is no one on the live map	right now but it is still fighting,until you find someone to play against.
+                G.SoundManager.RequestVoice(SoundManager.VOICE_ONLINENOONE);  //there is no one on the live map	right now but it is still fighting,until you find someone to play against.
                 G.SoundManager.ReduceVolFor(13);  //reduce music volume during playback
                 bSpeechNoOnePlayed = true;
             }
