@@ -100,7 +100,7 @@ namespace Tower
                 return false;
             }
 
-            if (type == 1 && bRight == false)
+            if (type == Hintinfo.TYPE_LMOVE && bRight == false)
             {
                 // A sideways push past 0.8 either way dismisses the hint. The input is still
                 // passed to the base popup.
@@ -110,7 +110,7 @@ namespace Tower
                     
                 }
             }
-            if (type == 2)
+            if (type == Hintinfo.TYPE_RMOVE)
             {
                 if (bRight == true)
                 {
@@ -178,57 +178,57 @@ namespace Tower
                 base.Render(spriteBatch, gameTime);
 
 
-            // Icons share one slot at 980,550. Types 3 and 10 both show B.
+            // Icons share one slot at 980,550. B and Delete both show B.
             if (pressTimer <= 0)
             {
 
-                if (type == (int)0)
+                if (type == Hintinfo.TYPE_PRESS_A)
                 {
                     Rectangle image = new Rectangle(980, 550, 80, 80);
                     spriteBatch.Draw(Images.ButtonA, image, new Color(255, 255, 255, 255));
                 }
 
-                if (type == (int)3 || type == (int)10)
+                if (type == Hintinfo.TYPE_PRESS_B || type == Button.ButtonType_Delete)
                 {
                     Rectangle image = new Rectangle(980, 550, 80, 80);
                     spriteBatch.Draw(Images.ButtonB, image, new Color(255, 255, 255, 255));
 
                 }
 
-                if (type == (int)7)
+                if (type == Hintinfo.TYPE_PRESS_X)
                 {
                     Rectangle image = new Rectangle(980, 550, 80, 80);
                     spriteBatch.Draw(Images.ButtonX, image, new Color(255, 255, 255, 255));
 
                 }
 
-                if (type == (int)5)
+                if (type == Hintinfo.TYPE_PRESS_Y)
                 {
                     Rectangle image = new Rectangle(980, 550, 80, 80);
                     spriteBatch.Draw(Images.ButtonY, image, new Color(255, 255, 255, 255));
 
                 }
 
-                if (type == (int)9)
+                if (type == Hintinfo.TYPE_PRESS_TRIG)
                 {
                     Rectangle image = new Rectangle(980, 550, 80, 80);
                     spriteBatch.Draw(Images.Triggers, image, new Color(255, 255, 255, 255));
 
                 }
 
-                if (type == (int)1)
+                if (type == Hintinfo.TYPE_LMOVE)
                 {
                     Rectangle image = new Rectangle(980, 550, 80, 80);
                     spriteBatch.Draw(Images.LeftStick, image, new Color(255, 255, 255, 255));
                 }
 
-                if (type == (int)2)
+                if (type == Hintinfo.TYPE_RMOVE)
                 {
                     Rectangle image = new Rectangle(980, 550, 80, 80);
                     spriteBatch.Draw(Images.RightStick, image, new Color(255, 255, 255, 255));
                 }
 
-                if (type == (int)4)
+                if (type == Hintinfo.TYPE_PRESS_START)
                 {
                     Rectangle image = new Rectangle(980, 550, 80, 80);
                     spriteBatch.Draw(Images.Start, image, new Color(255, 255, 255, 255));

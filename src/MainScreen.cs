@@ -272,7 +272,7 @@ namespace Tower
                 {
                     // Uses the GameTime saved when B was pressed, since the physics callback has
                     // no frame time of its own.
-                    hintPop.PassButtonPress(10, time);
+                    hintPop.PassButtonPress(Button.ButtonType_Delete, time);
                 }
                 return false;
             }
@@ -342,7 +342,7 @@ namespace Tower
             DynamicObject obj = dynamicObjectListHead;
             while (obj != null)
             {
-                if (obj.Type == 0)
+                if (obj.Type == DynamicObject.TYPE_PHYSICS)
                 {
                     num++;
                 }
@@ -358,7 +358,7 @@ namespace Tower
             obj = dynamicObjectListHead;
             while (obj != null)
             {
-                if (obj.Type == 0)
+                if (obj.Type == DynamicObject.TYPE_PHYSICS)
                 {
                     Physics phys = (Physics)obj;
                     savedObjects[i] = new SavedObjectInfo();
@@ -485,7 +485,7 @@ namespace Tower
             {
                 next = obj.Next;
                 bool removed = false;
-                if (obj.Type == 0)
+                if (obj.Type == DynamicObject.TYPE_PHYSICS)
                 {
                     Physics phys = (Physics)obj;
                     Vector2 midPoint = phys.GetCentrePosition();
@@ -551,7 +551,7 @@ namespace Tower
             float highestY = -10000f;
             while (obj != null)
             {
-                if (obj.Type == 0)
+                if (obj.Type == DynamicObject.TYPE_PHYSICS)
                 {
                     Physics phys = (Physics)obj;
                     if (phys.PhysicsBody.Awake == true)
@@ -645,20 +645,20 @@ namespace Tower
 
             if (XInputHelper.GamePads[G.ControllerIdx].APressed)
             {
-                done |= pausePop.PassButtonPress(0, gameTime);
+                done |= pausePop.PassButtonPress(Button.ButtonType_A, gameTime);
             }
             if (XInputHelper.GamePads[G.ControllerIdx].XPressed)
             {
-                pausePop.PassButtonPress(7, gameTime);
+                pausePop.PassButtonPress(Button.ButtonType_X, gameTime);
                 currentColorSwitch = 2;
             }
             if (XInputHelper.GamePads[G.ControllerIdx].StartPressed)
             {
-                done |= pausePop.PassButtonPress(4, gameTime);
+                done |= pausePop.PassButtonPress(Button.ButtonType_Start, gameTime);
             }
             if (XInputHelper.GamePads[G.ControllerIdx].BPressed)
             {
-                done |= pausePop.PassButtonPress(3, gameTime);
+                done |= pausePop.PassButtonPress(Button.ButtonType_B, gameTime);
             }
             
             if (done)
@@ -687,7 +687,7 @@ namespace Tower
                     {
                         if (hintPop != null)
                         {
-                            hintPop.PassButtonPress(0, gameTime);
+                            hintPop.PassButtonPress(Button.ButtonType_A, gameTime);
                         }
                         PlaceObject();
                     }
@@ -696,7 +696,7 @@ namespace Tower
                         bPlay = !bPlay;
                         if (hintPop != null)
                         {
-                            hintPop.PassButtonPress(7, gameTime);
+                            hintPop.PassButtonPress(Button.ButtonType_X, gameTime);
                         }
                     }
                     if (XInputHelper.GamePads[G.ControllerIdx].YPressed)
@@ -705,7 +705,7 @@ namespace Tower
                         measureTimer = MEASURE_TIME;
                         if (hintPop != null)
                         {
-                            hintPop.PassButtonPress(5, gameTime);
+                            hintPop.PassButtonPress(Button.ButtonType_Y, gameTime);
                         }
                     }
                     if (XInputHelper.GamePads[G.ControllerIdx].BPressed)
@@ -714,7 +714,7 @@ namespace Tower
                         DeletePressed();
                         if (hintPop != null)
                         {
-                            hintPop.PassButtonPress(3, gameTime);
+                            hintPop.PassButtonPress(Button.ButtonType_B, gameTime);
                         }
                     }
                     if (XInputHelper.GamePads[G.ControllerIdx].StartPressed)
@@ -722,7 +722,7 @@ namespace Tower
                         pausePop = new PausePopup(Images.PauseBackground, false, bContinued);
                         if (hintPop != null)
                         {
-                            hintPop.PassButtonPress(4, gameTime);
+                            hintPop.PassButtonPress(Button.ButtonType_Start, gameTime);
                         }
                     }
                 }
@@ -746,7 +746,7 @@ namespace Tower
                 {
                     if (hintPop != null)
                     {
-                        hintPop.PassButtonPress(9, gameTime);
+                        hintPop.PassButtonPress(Button.ButtonType_Triggers, gameTime);
                     }
                     currentPlacement++;
                     if (currentPlacement >= numPhysicsTypes)
@@ -758,7 +758,7 @@ namespace Tower
                 {
                     if (hintPop != null)
                     {
-                        hintPop.PassButtonPress(9, gameTime);
+                        hintPop.PassButtonPress(Button.ButtonType_Triggers, gameTime);
                     }
                     currentPlacement--;
                     if (currentPlacement < 0)
@@ -911,13 +911,13 @@ namespace Tower
                 return;
             }
 
-            // A hint of Type 8 finishes by itself once its voice ducking ends; other types wait
+            // An info hint finishes by itself once its voice ducking ends; other types wait
             // for their popup to finish them.
             if (G.SoundManager.LowVolumeTime < 0f)
             {
                 // did we finish this one?
                 Hintinfo info = G.Hints[G.Persist.HintsCompleted];
-                if (info.Type == 8)
+                if (info.Type == Hintinfo.TYPE_INFO)
                 {
                     // we have a new one 
                     HintDone();
