@@ -287,7 +287,7 @@ namespace Tower
 		{
 			switch (button)
 			{
-				case 5:
+				case OurMenu.EMPIRE_SCREEN_CONTINUE_BUTTON:
 					fadeLevel = 0;
 					break;
 			}
@@ -302,7 +302,7 @@ namespace Tower
 			}
 			
 			imagePlayer = new ImagePlayer("Frontmenu/LogoImages",this,0);
-			// Any value above 100 hands Update and Draw to the logo player. ButtonClicked case 5
+			// Any value above 100 hands Update and Draw to the logo player. The player's end code
 			// resets this to 0 to reveal the menu.
 			fadeLevel = 10000; //Black through the awards
 		}
@@ -405,12 +405,12 @@ namespace Tower
 			// Draw background image.
 			Rectangle rectangle = new Rectangle(0, 0, 1280, 720);			
 			batch.Draw(Images.TitleBackground, rectangle, 
-				new Color(255,255,255,(int)255));
+				new Color(255,255,255,255));
 			
 			if (G.TheGame.IsOnline())
 			{
 				batch.Draw(Images.ConnectedOverlay, rectangle, 
-					new Color(255,255,255,(int)255));				
+					new Color(255,255,255,255));				
 			}
 			
 

@@ -373,7 +373,7 @@ namespace Tower
 
             if (Guide.IsTrialMode)
             {
-                G.SoundManager.RequestVoice(26);
+                G.SoundManager.RequestVoice(SoundManager.VOICE_GREATEST);
                 G.SoundManager.ReduceVolFor(13.0f);
             } 
         }
@@ -522,21 +522,21 @@ namespace Tower
             {
                 // For example, fadeLevel 0.25 gives 63, which is then inverted to an overlay alpha
                 // of 192.
-                wallAlpha = (byte)(((float)fadeLevel / (float)1.0f) * 255);
+                wallAlpha = (byte)((fadeLevel / 1.0f) * 255);
                 
             }
 
             if (fadeOutLevel < 10.0f)
             {
                 // A running fade-out overrides the fade-in value.
-                wallAlpha = (byte)(((float)MathHelper.Max(fadeOutLevel, 0f) / (float)1.0f) * 255);
+                wallAlpha = (byte)((MathHelper.Max(fadeOutLevel, 0f) / 1.0f) * 255);
 
 
             }
 
             // Inverted so the overlay is opaque at both the start of the fade-in and the end of
             // the fade-out.
-            wallAlpha = (byte)(((float)255) - wallAlpha);
+            wallAlpha = (byte)(255 - wallAlpha);
             
 
             G.Device.Clear(Color.White);
@@ -567,7 +567,7 @@ namespace Tower
            if (wallAlpha > 0)
             {
                 Rectangle ent = new Rectangle(0, 0, 1280, 720);
-                batch.Draw(Images.BlankWhite, ent, new Color((int)Defines.BAC_FADE_COL_R, Defines.BAC_FADE_COL_G, Defines.BAC_FADE_COL_B, (int)wallAlpha));
+                batch.Draw(Images.BlankWhite, ent, new Color(Defines.BAC_FADE_COL_R, Defines.BAC_FADE_COL_G, Defines.BAC_FADE_COL_B, wallAlpha));
 
             }
             batch.End();

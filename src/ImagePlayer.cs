@@ -61,7 +61,7 @@ namespace Tower
             {
                 // After the last image stage stays at numImages or more, so Render draws nothing
                 // more.
-                messageTo.ButtonClicked((int)OurMenu.EMPIRE_SCREEN_CONTINUE_BUTTON, this);
+                messageTo.ButtonClicked(OurMenu.EMPIRE_SCREEN_CONTINUE_BUTTON, this);
                 return;
             }
             else

@@ -74,9 +74,8 @@ namespace Tower
 		{
 		    switch (button)
             {
-                // Button type 5 ends the logo by dropping fadeLevel to 0, which starts the
-                // prompt's fade-in.
-                case 5:
+                // The logo's end drops fadeLevel to 0, which starts the prompt's fade-in.
+                case OurMenu.EMPIRE_SCREEN_CONTINUE_BUTTON:
                     fadeLevel = 0f;
                    break;
             }
@@ -148,9 +147,9 @@ namespace Tower
 
 		public override void Draw(GameTime gameTime)
 		{
-			byte br = (byte)255;
-			byte bg = (byte)255;
-			byte bb = (byte)255;
+			byte br = 255;
+			byte bg = 255;
+			byte bb = 255;
 			
 			byte alpha = 255;
 			if (fadeLevel < 1f)
