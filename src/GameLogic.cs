@@ -175,41 +175,41 @@ namespace Tower
 
                 for (int i = 0; i < NumPlacements; i++)
                 { 
-                    PhysicsInfo first = new PhysicsInfo();
+                    PhysicsInfo info = new PhysicsInfo();
 
                     line = readFile.ReadLine();
 
                     line = readFile.ReadLine();
-                    first.IMAGE_NAME = line;
+                    info.IMAGE_NAME = line;
 
                     line = readFile.ReadLine();
 
                     line = readFile.ReadLine();
-                    first.DENSITY = (float)Convert.ToDouble(line, System.Globalization.CultureInfo.InvariantCulture);
+                    info.DENSITY = (float)Convert.ToDouble(line, System.Globalization.CultureInfo.InvariantCulture);
 
                     line = readFile.ReadLine();
 
                     line = readFile.ReadLine();
-                    first.FRICTION = (float)Convert.ToDouble(line, System.Globalization.CultureInfo.InvariantCulture);
+                    info.FRICTION = (float)Convert.ToDouble(line, System.Globalization.CultureInfo.InvariantCulture);
 
                     line = readFile.ReadLine();
 
                     line = readFile.ReadLine();
-                    first.RESTITUTION = (float)Convert.ToDouble(line, System.Globalization.CultureInfo.InvariantCulture);
+                    info.RESTITUTION = (float)Convert.ToDouble(line, System.Globalization.CultureInfo.InvariantCulture);
 
                     line = readFile.ReadLine();
 
                     line = readFile.ReadLine();
-                    first.MAXNUM = Convert.ToInt32(line, System.Globalization.CultureInfo.InvariantCulture);
+                    info.MAXNUM = Convert.ToInt32(line, System.Globalization.CultureInfo.InvariantCulture);
 
 
                     //Load sprites
-                    string spriteName = "Physics/" + first.IMAGE_NAME;
+                    string spriteName = "Physics/" + info.IMAGE_NAME;
                     // The texture must exist before its pixels can be traced into a collision
                     // outline.
-                    first.TEXTURE = G.TheGame.Content.Load<Texture2D>(spriteName);
+                    info.TEXTURE = G.TheGame.Content.Load<Texture2D>(spriteName);
 
-                    Placements[i] = first;
+                    Placements[i] = info;
 
 
 
