@@ -473,19 +473,19 @@ namespace Tower
                     // The total ranges from MIN_OBJECTS to MAX_OBJECTS inclusive. Because of the
                     // caps below, the sum of amounts can end up below this total.
                     int objectNumTotal = setupRandom.Next(MIN_OBJECTS, MAX_OBJECTS+1);
-                    int obNum = 0;
+                    int amountSoFar = 0;
                     
                     // Draws at most 5 object types. Each has a 30% chance of 7 to 14 objects,
                     // otherwise 1 to 6, trimmed to what is left of the total.
                     for (int j = 0; j < 5; j++)
                     {
-                        int obnum = 0;
+                        int amount = 0;
                         if (setupRandom.NextDouble() > 0.7)
-                            obnum = setupRandom.Next(7, 15);
+                            amount = setupRandom.Next(7, 15);
                         else
-                            obnum = setupRandom.Next(1, 7);
-                        if (obNum + obnum > objectNumTotal)
-                            obnum = objectNumTotal - obNum;
+                            amount = setupRandom.Next(1, 7);
+                        if (amountSoFar + amount > objectNumTotal)
+                            amount = objectNumTotal - amountSoFar;
 
                         info.NumObjectTypes = j + 1;
 
@@ -504,12 +504,12 @@ namespace Tower
                             }
                         }
 
-                        if (obnum > G.GameSettings.Placements[info.ObjectTypes[j]].MAXNUM)
-                            obnum = G.GameSettings.Placements[info.ObjectTypes[j]].MAXNUM;
-                        info.ObjectAmounts[j] = obnum;
+                        if (amount > G.GameSettings.Placements[info.ObjectTypes[j]].MAXNUM)
+                            amount = G.GameSettings.Placements[info.ObjectTypes[j]].MAXNUM;
+                        info.ObjectAmounts[j] = amount;
 
-                        obNum += obnum;
-                        if (obNum >= objectNumTotal)
+                        amountSoFar += amount;
+                        if (amountSoFar >= objectNumTotal)
                             break;
                     }
                 
@@ -586,17 +586,17 @@ namespace Tower
         {
             // Scores are stored as hundredths, truncated. For example, 12.345 becomes 1234. Only a
             // strictly better score is recorded.
-            int score2 = (int)(score * 100);
+            int hundredths = (int)(score * 100);
             // The highscore key is the tile index shifted by highscoreOffset. RenderTileHUD uses
             // the same key.
             int currentScore = G.TheGame.GetCurrentIntScore(selectedTile + highscoreOffset);
-            if (currentScore >= score2)
+            if (currentScore >= hundredths)
                 return false;
 
             SignedInGamer gamer = SignedInGamer.SignedInGamers[G.ControllerIdx];
             G.TheGame.AddLifeGameHighscore(
                 selectedTile + highscoreOffset, gamer,
-                score2, objects
+                hundredths, objects
                 );
 
             BestTimeSet(score);

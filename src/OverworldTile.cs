@@ -95,9 +95,9 @@ namespace Tower
             totalHeight += height;
             numHeights++;
 
-            Vector3 pos3D = new Vector3((float)Pos2D.X,
+            Vector3 pos3D = new Vector3(Pos2D.X,
                                           height,
-                                          (float)Pos2D.Y);
+                                          Pos2D.Y);
 
             Vector2 TexturePos = new Vector2((Pos2D.X + 1.0f) * 0.5f, (Pos2D.Y + 1.0f) * 0.5f);
 
@@ -163,9 +163,9 @@ namespace Tower
         /// </summary>
         public Vector3 CentrePos()
         {
-            Vector3 centre = new Vector3(((float)centreW) - ((float)centreH) * 0.5f, 
+            Vector3 centre = new Vector3(centreW - centreH * 0.5f, 
                                           0.0f, 
-                                          (((float)centreH) * GRID_HEIGHT));
+                                          (centreH * GRID_HEIGHT));
 
 
             return centre;
@@ -348,13 +348,13 @@ namespace Tower
                         int type = (val >> 24);
                         val -= (type << 24);
 
-                        int val1 = (val >> 16);
-                        val -= (val1 << 16);
+                        int rotationByte = (val >> 16);
+                        val -= (rotationByte << 16);
 
-                        int val2 = (val >> 8);
-                        val -= (val2 << 8);
+                        int xByte = (val >> 8);
+                        val -= (xByte << 8);
 
-                        int val3 = val;
+                        int yByte = val;
 
                         // Types beyond the loaded placement list are skipped.
                         if (type < G.GameSettings.NumPlacements)
@@ -364,7 +364,7 @@ namespace Tower
 
                             // 255 is one full turn, applied clockwise. A rotation value of 64
                             // gives about -1.577 radians.
-                            float rot = -MathHelper.TwoPi * ((float)val1) / 255.0f;
+                            float rot = -MathHelper.TwoPi * rotationByte / 255.0f;
 
                             PhysicsInfo pinfo = (PhysicsInfo)G.GameSettings.Placements[type];
 
@@ -372,7 +372,7 @@ namespace Tower
                             float fac = DOUBLE_SIZE / next.ObjectSpacing;
                             // x is centred on 128, so 128 means no sideways offset. Both offsets
                             // shrink as ObjectSpacing grows.
-                            Vector3 vtrans = new Vector3((val2 - 128) * fac, val3 * fac, 0.0f);
+                            Vector3 vtrans = new Vector3((xByte - 128) * fac, yByte * fac, 0.0f);
 
                             // Lifts the pieces 0.1 above the tile's average ground height.
                             Pos.Y = hcentre + 0.1f;
