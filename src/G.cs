@@ -228,7 +228,6 @@ namespace Tower
         /// </summary>
         public static int TileStatus(int tileId)
         {
-            // 0 no owner, 1 owned by you, 2 owned by someone else
             SignedInGamer g = Gamer.SignedInGamers[ControllerIdx];
             string name = g == null ? "Guest" : g.Gamertag;
             if (scores != null)
@@ -238,15 +237,15 @@ namespace Tower
                 {
                     if (t.Gamertag == name)
                     {
-                        return 1;
+                        return OverworldTile.STATUS_OURS;
                     }
                     else
                     {
-                        return 2;
+                        return OverworldTile.STATUS_OTHERS;
                     }
                 }
             }
-            return 0;
+            return OverworldTile.STATUS_UNCLAIMED;
         }
 
         /// <summary>
@@ -591,12 +590,12 @@ namespace Tower
                     // 255 in one byte.
                     angle += MathHelper.Pi;
                     angle *= 40.58451f;
-                    byte angleByte = (byte)angle;
+                    byte rotationByte = (byte)angle;
 
                     // The layout is type in bits 24-31, rotation in bits 16-23, X in bits 8-15 and
                     // Y in bits 0-7.
                     int packed = type << 24;
-                    packed += (angleByte << 16);
+                    packed += (rotationByte << 16);
                     packed += (xByte << 8);
                     packed += yByte;
 
