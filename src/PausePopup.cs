@@ -15,11 +15,11 @@ namespace Tower
         private bool bShowingControls;
         private float controlsAmt;
 
-        private int newIdx;
-        private int retryIdx;
+        private int restartIdx;
+        private int restoreIdx;
         private int buyIdx;
         private int exitIdx;
-        private int contIdx;
+        private int controlsIdx;
 
         private int playIdx;
 
@@ -67,9 +67,9 @@ namespace Tower
                 lines[1] = "Continue Tower";
 
                 // Unused actions get distinct negative indices so none can match currentSelected.
-                retryIdx = -1;
-                newIdx = -1;
-                contIdx = -2;
+                restoreIdx = -1;
+                restartIdx = -1;
+                controlsIdx = -2;
                 buyIdx = -3;
                 exitIdx = 0;
                 playIdx = 1;
@@ -102,9 +102,9 @@ namespace Tower
                 lines[3] = "Controls";
                 lines[4] = "Buy";
 
-                retryIdx = 1;
-                newIdx = 2;
-                contIdx = 3;
+                restoreIdx = 1;
+                restartIdx = 2;
+                controlsIdx = 3;
                 buyIdx = 4;
 
                 SetCentreAndMargin(440, 150);
@@ -131,10 +131,10 @@ namespace Tower
                 lines[2] = "Restart";
                 lines[3] = "Controls";
 
-                retryIdx = 1;
-                newIdx = 2;
+                restoreIdx = 1;
+                restartIdx = 2;
                 buyIdx = -1;
-                contIdx = 3;
+                controlsIdx = 3;
             }
         }
 
@@ -175,17 +175,17 @@ namespace Tower
             // The index checks go in order, so a clash would favour the earlier action.
             if (numSelections > 0 && !bShowingControls && button == Button.ButtonType_A)
             {
-                if (currentSelected == retryIdx)
+                if (currentSelected == restoreIdx)
                 {
                     G.MainScreen.LoadObjects();
                     return true;
                 }
-                if (currentSelected == newIdx)
+                if (currentSelected == restartIdx)
                 {
                     G.MainScreen.RemoveAllObjects();
                     return true;
                 }
-                if (currentSelected == contIdx)
+                if (currentSelected == controlsIdx)
                 {
                     bShowingControls = true;
                     return false;
