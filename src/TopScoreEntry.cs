@@ -69,7 +69,7 @@ namespace Tower
         /// Fixed at 20 slots; the readers clamp NumObjects to this length so a longer saved list
         /// cannot overrun it.
         /// </summary>
-        private int[] mObjects = new int[20];
+        private int[] mObjects = new int[Defines.NUM_STORED_OBJECTS];
         public int[] Objects
         {
             get { return mObjects; }
