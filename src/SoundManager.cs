@@ -164,8 +164,6 @@ namespace Tower
 		// set the current volume to a specific value
         public void ChangeVolume(float vol)
         {
-            float volDef = 1;
-            vol *= volDef;
             // change volume gradually
             changeVolume = vol;
             // if requested volume is more than new vol, set requested vol to new vol
@@ -181,8 +179,6 @@ namespace Tower
             {
                 return;
             }
-            float volDef = 1;
-            vol *= volDef;
 
             sfxs[effect].Play(vol, 0, 0);
         }
@@ -191,8 +187,6 @@ namespace Tower
 		// fadetime is how long we should take to fade
         public void PlayBackground(int idx, float fadetime, float vol, bool loop)
         {
-            float volDef = 1;
-            vol *= volDef;
             if(Defines.MUSIC_OFF)
             {
                 return;
@@ -301,9 +295,8 @@ namespace Tower
                 playingVoice.Stop();
                 playingVoice.Dispose();
             }
-            float volDef = 1;
             playingVoice = voices[voiceQueue[0]].CreateInstance();
-            playingVoice.Volume = 0.6f * volDef;
+            playingVoice.Volume = 0.6f;
             playingVoice.Play();
             voiceQueueLength--;
             voiceCountdown = 5; 
