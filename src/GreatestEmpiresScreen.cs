@@ -440,7 +440,7 @@ namespace Tower
 
             Vector2 zeroOrigin = new Vector2(0, 0);
 
-            int yGap;
+            int row;
         
         int	yPos = 190;
 
@@ -455,20 +455,20 @@ namespace Tower
 
             int toggle = 1;
 
-            for (yGap = 0; yGap < text.NumLines; yGap++)
+            for (row = 0; row < text.NumLines; row++)
             {
                 // Rows with no text are skipped and do not move yPos down.
-                if (text.Lines[yGap] != null)
+                if (text.Lines[row] != null)
                 {
                     Vector2 position = new Vector2(150, yPos);
 
 
                     // The rank number takes the row's map colour, tying the row to its territory.
-                    Color txtColour = GetMapColour(yGap);
+                    Color txtColour = GetMapColour(row);
 
-                    if (numText.Lines[yGap] != null)
+                    if (numText.Lines[row] != null)
                     {
-                        batch.DrawString(Images.FontMenu, numText.Lines[yGap], position, txtColour, 0.0f, zeroOrigin, 1.0f,
+                        batch.DrawString(Images.FontMenu, numText.Lines[row], position, txtColour, 0.0f, zeroOrigin, 1.0f,
                         SpriteEffects.None, 0.5f);
                     }
 
@@ -481,14 +481,14 @@ namespace Tower
 
 
 
-                    batch.DrawString(Images.FontMenu, text.Lines[yGap], position, theCol[toggle], 0.0f, zeroOrigin, 1.0f,
+                    batch.DrawString(Images.FontMenu, text.Lines[row], position, theCol[toggle], 0.0f, zeroOrigin, 1.0f,
                         SpriteEffects.None, 0.5f);
 
                     position = new Vector2(720, yPos);
 
-                    if (scoreText.Lines[yGap] != null)
+                    if (scoreText.Lines[row] != null)
                     {
-                        batch.DrawString(Images.FontMenu, scoreText.Lines[yGap], position, theCol[toggle], 0.0f, zeroOrigin, 1.0f,
+                        batch.DrawString(Images.FontMenu, scoreText.Lines[row], position, theCol[toggle], 0.0f, zeroOrigin, 1.0f,
                         SpriteEffects.None, 0.5f);
                     }
 
