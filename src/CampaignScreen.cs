@@ -177,11 +177,11 @@ namespace Tower
             Color[] colours = new Color[Images.SingleMap.Width * Images.SingleMap.Height];
             // Offset resets each row, so even columns stay put and odd columns drop by subH,
             // giving the staggered layout.
-            for (int y=0;y<6;y++)
+            for (int y=0;y<Defines.SINGLE_HEIGHT;y++)
             {
                 bool bOffset = false;
 
-                for (int x=0;x<10;x++)
+                for (int x=0;x<Defines.SINGLE_WIDTH;x++)
                 {
                     int tileId = T_ID(x,y);
                     int status = tiles[tileId].CurrentStatus();
@@ -407,7 +407,7 @@ namespace Tower
             // over the stored world; otherwise it is loaded.
             if (Defines.CREATE_AND_SAVE_GRID)
             {
-                SetupRandom(10, 6, 16);
+                SetupRandom(Defines.SINGLE_WIDTH, Defines.SINGLE_HEIGHT, 16);
                 SaveWorldData();
             }
             else

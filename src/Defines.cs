@@ -49,11 +49,11 @@ namespace Tower
         public static float LOW_MUSIC_VOL = 0.08f;
 
         public const int SINGLE_WIDTH = 10;
-        public const int SINGE_HEIGHT = 6;
+        public const int SINGLE_HEIGHT = 6;
         /// <summary>
         /// 10 * 6 = 60 tiles.
         /// </summary>
-        public const int SINGLE_TILES = SINGLE_WIDTH * SINGE_HEIGHT;
+        public const int SINGLE_TILES = SINGLE_WIDTH * SINGLE_HEIGHT;
         public const int ONLINE_TILES = 2000;
         /// <summary>
         /// 60 + 2000 = 2060. This is computed from the constants when the type initialises.

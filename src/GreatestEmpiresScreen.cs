@@ -272,11 +272,11 @@ namespace Tower
             }
 
             // Walks the 100 by 20 tile grid. Each tile becomes a 6 by 6 block of pixels.
-            for (int y = 0; y < 20; y++)
+            for (int y = 0; y < Defines.WORLD_HEIGHT; y++)
             {
                 bool ModYline = false;
 
-                for (int x = 0; x < 100; x++)
+                for (int x = 0; x < Defines.WORLD_WIDTH; x++)
                 {
                     int t_num = G.OnlineScreen.T_ID(x, y);
 

@@ -99,7 +99,7 @@ namespace Tower
 
             if (Defines.CREATE_AND_SAVE_GRID)
             {
-                SetupRandom(100, 20, 45);
+                SetupRandom(Defines.WORLD_WIDTH, Defines.WORLD_HEIGHT, 45);
 
                 SaveWorldData();
             }
@@ -140,11 +140,11 @@ namespace Tower
             // Cleared first, so it stays true only if this pass finds a status-2 tile.
             otherPlayers = false;
             Color[] colours = new Color[Images.OnlineMap.Width * Images.OnlineMap.Height];
-            for (int y = 0; y < 20; y++)
+            for (int y = 0; y < Defines.WORLD_HEIGHT; y++)
             {
                 bool bOffset = false;
 
-                for (int x = 0; x < 100; x++)
+                for (int x = 0; x < Defines.WORLD_WIDTH; x++)
                 {
                     int tileId = T_ID(x, y);
                     int type = GetTileType(x, y);
