@@ -264,9 +264,9 @@ namespace Tower
             Color[] cols = new Color[Images.GreatestMap[mapToUse].Width * Images.GreatestMap[mapToUse].Height];
 
             // Only the current page's five names are looked up. Blank rows hold empty strings.
-            string[] userNames = new string[5];
+            string[] userNames = new string[PAGE_SIZE];
 
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < PAGE_SIZE; i++)
             {
                 userNames[i] = text.Lines[i];
             }
@@ -284,7 +284,7 @@ namespace Tower
 
                     // A result of 0 to 4 is the index into userNames of the owning player.
                     // Anything negative leaves the terrain colour.
-                    int EmpireSetIdx = G.OnlineScreen.Tiles[t_num].MapCheckStatus(userNames, 5);
+                    int EmpireSetIdx = G.OnlineScreen.Tiles[t_num].MapCheckStatus(userNames, PAGE_SIZE);
 
                     // Tile types without a case stay blue.
                     Color tile_col = Color.Blue;

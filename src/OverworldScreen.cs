@@ -477,7 +477,7 @@ namespace Tower
                     
                     // Draws at most 5 object types. Each has a 30% chance of 7 to 14 objects,
                     // otherwise 1 to 6, trimmed to what is left of the total.
-                    for (int j = 0; j < 5; j++)
+                    for (int j = 0; j < LevelSetupInfo.MAX_OBJECT_TYPES; j++)
                     {
                         int amount = 0;
                         if (setupRandom.NextDouble() > 0.7)

@@ -26,8 +26,8 @@ namespace Tower
 		{
 			physicsColor = Color.White;
 			
-			// Type 0 marks a physics block, unlike the -1 default.
-			type = 0;
+			// Marks a physics block, unlike the -1 default.
+			type = TYPE_PHYSICS;
 		}
 		
 		
