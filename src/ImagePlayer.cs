@@ -153,7 +153,7 @@ namespace Tower
                     spriteBatch.Draw(images[stage - 1], dest, col);
                 }
 
-                byte alpha = (byte)((float)amount * 255.0f);
+                byte alpha = (byte)(amount * 255.0f);
 
                 Color col2 = new Color(255, 255, 255, (int)alpha);
 
@@ -234,7 +234,7 @@ namespace Tower
 
             // The first image fades over a third of its time, capped at 2 s. For example, 3 s
             // gives 1 s.
-            fadeTime = (float)(timer / 3.0f);
+            fadeTime = timer / 3.0f;
             if (fadeTime > 2.0f)
             {
                 fadeTime = 2.0f;
