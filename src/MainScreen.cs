@@ -1124,7 +1124,7 @@ namespace Tower
                 textY = info.TEXTURE.Width;
             }
             Vector2 textorigin = new Vector2(625f, 370f + (0.5f * textY));
-            string string1 = "" + numAvailiable[currentPlacement];
+            string countText = "" + numAvailiable[currentPlacement];
             Color tintIn = new Color(210, 210, 210, 255);
             if (numAvailiable[currentPlacement] < 1)
             {
@@ -1135,7 +1135,7 @@ namespace Tower
             {
                 textorigin.X -= 10f;
             }
-            batch.DrawString(Images.FontMenu, string1, textorigin, tintIn, 0f, TEXTORIGIN, 1f, SpriteEffects.None, 0.5f);
+            batch.DrawString(Images.FontMenu, countText, textorigin, tintIn, 0f, TEXTORIGIN, 1f, SpriteEffects.None, 0.5f);
         }
 
         public void DrawHeight(float elapsed)
@@ -1172,9 +1172,7 @@ namespace Tower
             Vector2 ORIGIN = new Vector2(0f, 0f);
             Vector2 textorigin = new Vector2(1045f, 100f);
 
-            string showString = "";
-
-            showString = G.MakeTargetString(targetScore) ?? "";
+            string showString = G.MakeTargetString(targetScore);
             batch.DrawString(Images.FontMenu, showString, textorigin, Color.Black, 0f, ORIGIN, 1f, SpriteEffects.None, 0.5f);
         }
 
