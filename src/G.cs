@@ -870,14 +870,14 @@ namespace Tower
         public static Color ReadColor(StreamReader sr)
         {
             Color color = new Color();
-            string readed = sr.ReadLine();
-            color.R = Convert.ToByte(readed);
-            readed = sr.ReadLine();
-            color.G = Convert.ToByte(readed);
-            readed = sr.ReadLine();
-            color.B = Convert.ToByte(readed);
-            readed = sr.ReadLine();
-            color.A = Convert.ToByte(readed);
+            string line = sr.ReadLine();
+            color.R = Convert.ToByte(line);
+            line = sr.ReadLine();
+            color.G = Convert.ToByte(line);
+            line = sr.ReadLine();
+            color.B = Convert.ToByte(line);
+            line = sr.ReadLine();
+            color.A = Convert.ToByte(line);
             return color;
         }
 
@@ -1061,18 +1061,18 @@ namespace Tower
             if (TEST_HIGHSCORETABLE)
             {
                 SignedInGamer g = Gamer.SignedInGamers[ControllerIdx];
-                string nm = g == null ? "Guest" : g.Gamertag;
+                string name = g == null ? "Guest" : g.Gamertag;
 
                 for (int i = 0; i < 100; i++)
                 {
-                    GreatEmpireInfo gre = new GreatEmpireInfo();
-                    gre.GamerTag = "TEST PERSONAGE" + i;
+                    GreatEmpireInfo empire = new GreatEmpireInfo();
+                    empire.GamerTag = "TEST PERSONAGE" + i;
                     if (i == 23)
                     {
-                        gre.GamerTag = nm;
+                        empire.GamerTag = name;
                     }
-                    gre.NumAreas = 1000 - i;
-                    GreatestEmpires.Add(gre);
+                    empire.NumAreas = 1000 - i;
+                    GreatestEmpires.Add(empire);
                 }
                 return;
             }
@@ -1090,21 +1090,21 @@ namespace Tower
                 {
                     if (GreatestEmpires[g].GamerTag == ts.Gamertag)
                     {
-                        GreatEmpireInfo gre = GreatestEmpires[g];
-                        gre.NumAreas++;
+                        GreatEmpireInfo empire = GreatestEmpires[g];
+                        empire.NumAreas++;
                         // The modified entry is written back, so the change holds even when
                         // GreatEmpireInfo is a value type copied out of the list.
-                        GreatestEmpires[g] = gre;
+                        GreatestEmpires[g] = empire;
                         bFound = true;
                         break;
                     }
                 }
                 if (!bFound)
                 {
-                    GreatEmpireInfo gre = new GreatEmpireInfo();
-                    gre.GamerTag = ts.Gamertag;
-                    gre.NumAreas = 1;
-                    GreatestEmpires.Add(gre);
+                    GreatEmpireInfo empire = new GreatEmpireInfo();
+                    empire.GamerTag = ts.Gamertag;
+                    empire.NumAreas = 1;
+                    GreatestEmpires.Add(empire);
                 }
             }
 
